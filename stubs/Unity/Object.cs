@@ -1,0 +1,115 @@
+// Stand-in for the Unity engine: objects, scene membership, Instantiate, Destroy and lookups.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum FindObjectsSortMode { None, InstanceID }
+
+    public class Object
+    {
+        internal static readonly List<Object> Live = new List<Object>();
+        static int _nextId;
+
+        internal bool Destroyed;
+        internal int InstanceId = NextId();
+
+        public virtual string name { get; set; } = "";
+
+        public Object()
+        {
+            Live.Add(this);
+        }
+
+        internal static int NextId() => ++_nextId;
+
+        public int GetInstanceID() => InstanceId;
+
+        public static bool operator ==(Object a, Object b)
+        {
+            bool aNull = a is null || a.Destroyed;
+            bool bNull = b is null || b.Destroyed;
+            if (aNull || bNull) return aNull && bNull;
+            return ReferenceEquals(a, b);
+        }
+
+        public static bool operator !=(Object a, Object b) => !(a == b);
+
+        public override bool Equals(object other) => other is Object o && this == o;
+
+        public override int GetHashCode() => InstanceId;
+
+        public override string ToString() => name;
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+        {
+            var copy = Instantiate(original);
+            var t = (copy as GameObject)?.transform ?? (copy as Component)?.transform;
+            t.position = position;
+            t.rotation = rotation;
+            return copy;
+        }
+
+        public static T Instantiate<T>(T original, Transform parent) where T : Object
+        {
+            var copy = Instantiate(original);
+            var t = (copy as GameObject)?.transform ?? (copy as Component)?.transform;
+            t.SetParent(parent, false);
+            return copy;
+        }
+
+        public static T Instantiate<T>(T original) where T : Object
+        {
+            var go = (original as GameObject) ?? (original as Component)?.gameObject;
+            if (go == null) throw new ArgumentException("Instantiate: nothing to copy");
+            var clone = go.CloneTree(null);
+            clone.name = go.name + "(Clone)";
+            clone.SendAwake();
+            if (original is GameObject) return (T)(Object)clone;
+            return (T)(Object)clone.GetComponent(original.GetType());
+        }
+
+        public static void Destroy(Object obj)
+        {
+            if (obj == null) return;
+            if (obj is GameObject go) go.DestroyTree();
+            else if (obj is Component c) c.gameObject.RemoveComponent(c);
+            else obj.MarkDestroyed();
+        }
+
+        internal void MarkDestroyed()
+        {
+            Destroyed = true;
+            Live.Remove(this);
+        }
+
+        public static void DontDestroyOnLoad(Object target)
+        {
+            var go = (target as GameObject) ?? (target as Component)?.gameObject;
+            if (go != null) go.transform.root.gameObject.Persistent = true;
+        }
+
+        public static T FindFirstObjectByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault();
+
+        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
+        {
+            var found = new List<T>();
+            foreach (var obj in Live.ToArray())
+            {
+                var go = (obj as GameObject) ?? (obj as Component)?.gameObject;
+                if (obj is T match && go != null && go.InScene && go.activeInHierarchy) found.Add(match);
+            }
+            return found.ToArray();
+        }
+    }
+
+    public static class Resources
+    {
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.Live.OfType<T>().ToArray();
+    }
+
+    public class ScriptableObject : Object
+    {
+    }
+}
