@@ -19,6 +19,7 @@ namespace PeakRoulette.Example
             Say("== Flughafen ==");
             var airport = host.LoadAirport();
             host.StandAt(airport);
+            host.Run(GameHost.FrameSeconds);
             Say($"Tisch: {airport.TitleText.text} / {airport.MessageText.text}");
             Say($"Reichweite beim Tisch: {host.Interaction.distance:F1} m");
             foreach (var key in new[] { (byte)17, RouletteRules.Red })

@@ -12,15 +12,11 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public string GUID { get; }
         public string Name { get; }
-        public Version Version { get; }
 
         public BepInPlugin(string GUID, string Name, string Version)
         {
-            this.GUID = GUID;
             this.Name = Name;
-            this.Version = new Version(Version);
         }
     }
 
@@ -42,18 +38,18 @@ namespace BepInEx.Logging
 {
     public class ManualLogSource
     {
-        public string SourceName { get; }
+        readonly string _sourceName;
 
         public ManualLogSource(string sourceName)
         {
-            SourceName = sourceName;
+            _sourceName = sourceName;
         }
 
         public void LogError(object data) => Write("Error", data);
         public void LogWarning(object data) => Write("Warning", data);
         public void LogInfo(object data) => Write("Info", data);
 
-        void Write(string level, object data) => Console.WriteLine($"[{level}: {SourceName}] {data}");
+        void Write(string level, object data) => Console.WriteLine($"[{level}: {_sourceName}] {data}");
     }
 }
 
@@ -82,12 +78,10 @@ namespace BepInEx.Configuration
         internal ConfigEntry(T defaultValue, ConfigDescription description)
         {
             Description = description;
-            DefaultValue = defaultValue;
             Value = defaultValue;
         }
 
         public ConfigDescription Description { get; }
-        public object DefaultValue { get; }
 
         /// <summary>Set values are clamped by the description's acceptable values.</summary>
         public T Value

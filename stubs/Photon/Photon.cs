@@ -20,7 +20,6 @@ namespace ExitGames.Client.Photon
         public bool Reliability;
 
         public static readonly SendOptions SendReliable = new SendOptions { Reliability = true };
-        public static readonly SendOptions SendUnreliable = new SendOptions { Reliability = false };
     }
 }
 
@@ -29,7 +28,7 @@ namespace Photon.Realtime
     public class Player
     {
         public int ActorNumber { get; }
-        public string NickName { get; set; }
+        public string NickName { get; }
 
         public Player(int actorNumber, string nickName)
         {
@@ -63,11 +62,7 @@ namespace Photon.Pun
         public static Player LocalPlayer { get; set; }
         public static LoadBalancingClient NetworkingClient { get; } = new LoadBalancingClient();
 
-        public static string NickName
-        {
-            get => LocalPlayer?.NickName ?? "";
-            set { if (LocalPlayer != null) LocalPlayer.NickName = value; }
-        }
+        public static string NickName => LocalPlayer?.NickName ?? "";
 
         /// <summary>Every event raised: code, content, receivers and options.</summary>
         public static List<(byte code, object content, ReceiverGroup receivers, SendOptions options)> Sent { get; } =

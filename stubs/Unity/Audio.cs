@@ -36,12 +36,6 @@ namespace UnityEngine
             Array.Copy(data, 0, _data, offsetSamples * channels, Math.Min(data.Length, _data.Length - offsetSamples * channels));
             return true;
         }
-
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            Array.Copy(_data, offsetSamples * channels, data, 0, Math.Min(data.Length, _data.Length - offsetSamples * channels));
-            return true;
-        }
     }
 
     public class AudioSource : Behaviour

@@ -47,7 +47,6 @@ namespace UnityEngine
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-        public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 
         public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
@@ -215,11 +214,11 @@ namespace UnityEngine
 
     public class AnimationCurve
     {
-        public Keyframe[] keys { get; }
+        readonly Keyframe[] _keys;
 
         public AnimationCurve(params Keyframe[] keys)
         {
-            this.keys = keys;
+            _keys = keys;
         }
     }
 }

@@ -24,8 +24,6 @@ namespace UnityEngine
 
         internal static int NextId() => ++_nextId;
 
-        public int GetInstanceID() => InstanceId;
-
         public static bool operator ==(Object a, Object b)
         {
             bool aNull = a is null || a.Destroyed;
@@ -39,8 +37,6 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Object o && this == o;
 
         public override int GetHashCode() => InstanceId;
-
-        public override string ToString() => name;
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {

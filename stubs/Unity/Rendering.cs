@@ -81,7 +81,6 @@ namespace UnityEngine
         public void SetTexture(string property, Texture value) => _textures[property] = value;
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
         public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
         public void SetOverrideTag(string tag, string value) => _tags[tag] = value;
     }
 
@@ -118,9 +117,9 @@ namespace UnityEngine
             }
         }
 
-        public MaterialPropertyBlock PropertyBlock { get; private set; }
+        MaterialPropertyBlock _block;
 
-        public void SetPropertyBlock(MaterialPropertyBlock properties) => PropertyBlock = properties;
+        public void SetPropertyBlock(MaterialPropertyBlock properties) => _block = properties;
     }
 
     public class MeshRenderer : Renderer
