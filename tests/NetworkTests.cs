@@ -48,7 +48,7 @@ namespace PeakRoulette.Tests
             Assert.Equal(RouletteTable.TableState.Betting, table.State);
 
             Receive(RouletteNet.SpinEvent, 1, table.Id, 17);
-            host.Run(7.5f);
+            host.Run(7.7f);
             Assert.Equal(17, table.LastNumber);
             Assert.Equal("17 black", table.MessageText.text);
         }

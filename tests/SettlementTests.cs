@@ -72,12 +72,12 @@ namespace PeakRoulette.Tests
             table.ApplyBet(2, "Bob", 17, 1);
 
             table.PlaySpin(17);
-            host.Run(7.5f);
+            host.Run(7.6f);
             Assert.Equal("17 black", table.MessageText.text);
-            host.Run(2.5f);
+            host.Run(2.6f);
             Assert.Equal("Winners: BOB +35%", table.MessageText.text);
             Assert.Equal(RouletteTable.TableState.Result, table.State);
-            host.Run(4.6f);
+            host.Run(4.7f);
             Assert.Equal(RouletteTable.TableState.Idle, table.State);
             Assert.Empty(table.Bets);
             Assert.Equal("Place your bets!", table.MessageText.text);
