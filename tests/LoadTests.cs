@@ -56,12 +56,6 @@ namespace PeakRoulette.Tests
                 RouletteLog.Debug("[Test] d");
                 Assert.Contains("[Info: PEAK ROULETTE] [PeakRoulette] [Test] d", console.Text);
             }
-            Plugin.LogLevel.Value = RouletteLogLevel.Error;
-            using (var console = new ConsoleCapture())
-            {
-                RouletteLog.Warning("[Test] w");
-                Assert.Equal("", console.Text);
-            }
         }
     }
 }

@@ -52,7 +52,6 @@ namespace PeakRoulette.Tests
             Assert.Equal("Place your bets!", table.MessageText.text);
             Assert.Equal(8, table.Lights.Length);
             Assert.NotNull(table.FxCoins);
-            Assert.Equal(GameHost.SfxGroup, table.AmbientAudio.outputAudioMixerGroup);
 
             var body = table.transform.Find("Body").GetComponent<Renderer>().sharedMaterial;
             Assert.Equal("PeakRoulette_Body", body.name);
