@@ -19,10 +19,11 @@ namespace PeakRoulette.Tests
             using var host = new GameHost();
 
             var first = host.LoadIsland("Level_1", FireA, FireB);
-            var second = host.LoadIsland("Level_1", FireB, FireA);
             Assert.Equal(new[] { 1, 2 }, first.Select(t => t.Id));
+            var places = first.Select(t => t.transform.position.x).ToArray();
+            var second = host.LoadIsland("Level_1", FireB, FireA);
             // The same fire gets the same id whatever order the scene made them in.
-            Assert.Equal(first.Select(t => t.transform.position.x), second.Select(t => t.transform.position.x));
+            Assert.Equal(places, second.Select(t => t.transform.position.x).ToArray());
             Assert.All(first, t => Assert.True(t == null));
             Assert.Equal(2, RouletteTable.Registry.Count);
 

@@ -34,7 +34,7 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public override bool Equals(object other) => other is Object o && this == o;
+        public override bool Equals(object other) => ReferenceEquals(this, other);
 
         public override int GetHashCode() => InstanceId;
 
@@ -76,8 +76,8 @@ namespace UnityEngine
 
         internal void MarkDestroyed()
         {
-            Destroyed = true;
             Live.Remove(this);
+            Destroyed = true;
         }
 
         public static void DontDestroyOnLoad(Object target)
