@@ -50,8 +50,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => _components.OfType<T>().FirstOrDefault();
 
-        public Component GetComponent(Type type) => _components.FirstOrDefault(type.IsInstanceOfType);
-
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)

@@ -78,12 +78,11 @@ namespace UnityEngine
 
         public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
-
-        public static Quaternion LookRotation(Vector3 forward, Vector3 up)
+        /// <summary>Rotation whose forward axis points along forward, with up kept upward.</summary>
+        public static Quaternion LookRotation(Vector3 forward)
         {
             var f = forward.normalized;
-            var r = Vector3.Cross(up, f).normalized;
+            var r = Vector3.Cross(Vector3.up, f).normalized;
             var u = Vector3.Cross(f, r);
             float trace = r.x + u.y + f.z;
             if (trace > 0f)

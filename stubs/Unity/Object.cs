@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: objects, scene membership, Instantiate, Destroy and lookups.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -38,32 +37,30 @@ namespace UnityEngine
 
         public override int GetHashCode() => InstanceId;
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+        /// <summary>A deep copy of the object, its components and its children, placed in the world.</summary>
+        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
         {
-            var copy = Instantiate(original);
-            var t = (copy as GameObject)?.transform ?? (copy as Component)?.transform;
-            t.position = position;
-            t.rotation = rotation;
+            var copy = Copy(original);
+            copy.transform.position = position;
+            copy.transform.rotation = rotation;
+            copy.SendAwake();
             return copy;
         }
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
+        /// <summary>A deep copy under the parent, keeping the original's local placement.</summary>
+        public static GameObject Instantiate(GameObject original, Transform parent)
         {
-            var copy = Instantiate(original);
-            var t = (copy as GameObject)?.transform ?? (copy as Component)?.transform;
-            t.SetParent(parent, false);
+            var copy = Copy(original);
+            copy.transform.SetParent(parent, false);
+            copy.SendAwake();
             return copy;
         }
 
-        public static T Instantiate<T>(T original) where T : Object
+        static GameObject Copy(GameObject original)
         {
-            var go = (original as GameObject) ?? (original as Component)?.gameObject;
-            if (go == null) throw new ArgumentException("Instantiate: nothing to copy");
-            var clone = go.CloneTree(null);
-            clone.name = go.name + "(Clone)";
-            clone.SendAwake();
-            if (original is GameObject) return (T)(Object)clone;
-            return (T)(Object)clone.GetComponent(original.GetType());
+            var copy = original.CloneTree(null);
+            copy.name = original.name + "(Clone)";
+            return copy;
         }
 
         public static void Destroy(Object obj)

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: Transform with parent, children, local and world placement.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -76,8 +75,6 @@ namespace UnityEngine
             }
             return current;
         }
-
-        internal override Component CloneComponent() => throw new InvalidOperationException("A transform is copied with its object.");
     }
 
     /// <summary>Only the size that text components are given.</summary>
