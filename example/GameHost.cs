@@ -18,8 +18,7 @@ namespace PeakRoulette.Example
     {
         public const float FrameSeconds = 0.05f;
 
-        public readonly GameObject Loader;
-        public readonly Plugin Plugin;
+        readonly GameObject _loader;
         public readonly Character Character;
         public readonly MainCamera Camera;
         public readonly Interaction Interaction;
@@ -56,9 +55,9 @@ namespace PeakRoulette.Example
             _world = new[] { sfx.gameObject, Interaction.gameObject, Camera.gameObject, Character.gameObject };
 
             // The mod loader's object, which the plug-in lives on.
-            Loader = new GameObject("BepInEx_Manager");
-            UnityEngine.Object.DontDestroyOnLoad(Loader);
-            Plugin = Loader.AddComponent<Plugin>();
+            _loader = new GameObject("BepInEx_Manager");
+            UnityEngine.Object.DontDestroyOnLoad(_loader);
+            _loader.AddComponent<Plugin>();
         }
 
         static GameObject World(string name)
@@ -119,7 +118,7 @@ namespace PeakRoulette.Example
 
         public void Dispose()
         {
-            UnityEngine.Object.Destroy(Loader);
+            UnityEngine.Object.Destroy(_loader);
             SceneManager.LoadScene("Empty", LoadSceneMode.Single);
             foreach (var go in _world)
                 UnityEngine.Object.Destroy(go);

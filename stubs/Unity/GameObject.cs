@@ -26,7 +26,6 @@ namespace UnityEngine
             Attach(transform);
         }
 
-        public GameObject gameObject => this;
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         internal bool InScene => !IsAsset && !Destroyed;
 
@@ -66,8 +65,6 @@ namespace UnityEngine
             for (int i = 0; i < transform.childCount; i++)
                 transform.GetChild(i).gameObject.Collect(found, includeInactive);
         }
-
-        internal IEnumerable<Component> Components => _components;
 
         internal void RemoveComponent(Component c)
         {
