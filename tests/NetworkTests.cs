@@ -51,6 +51,11 @@ namespace PeakRoulette.Tests
             host.Run(7.7f);
             Assert.Equal(17, table.LastNumber);
             Assert.Equal("17 black", table.MessageText.text);
+
+            // A late client still shows the last result when the next round's number arrives.
+            Receive(RouletteNet.SpinEvent, 1, table.Id, 9);
+            Assert.Empty(table.Bets);
+            Assert.Empty(table.Anchors[9].GetComponentsInChildren<Renderer>());
         }
 
         [Fact]

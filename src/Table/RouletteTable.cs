@@ -339,8 +339,8 @@ namespace PeakRoulette.Table
                 return;
             }
             // Only one spin coroutine may drive the wheel, ball and state at a time. An older one
-            // is stopped before starting the next.
-            if (_spin != null) StopCoroutine(_spin);
+            // is stopped, and its settled bets cleared, before starting the next.
+            if (_spin != null) { StopCoroutine(_spin); ClearBets(); }
             _spin = StartCoroutine(SpinRoutine(number));
         }
 
@@ -480,7 +480,7 @@ namespace PeakRoulette.Table
                 MessageText.text = bankWins ? Loc.T("screen.cursed") : WinnersLine(number);
             yield return new WaitForSeconds(4.5f);
 
-            // Bets are cleared only after the 7 s result display: 0.4 + 2.5 + 4.5 s after the
+            // Bets are cleared after the 7 s result display: 0.4 + 2.5 + 4.5 s after the
             // drop.
             ClearBets();
             _lightMode = 0;
