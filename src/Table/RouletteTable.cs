@@ -205,7 +205,7 @@ namespace PeakRoulette.Table
             }
             // Field keys run from 0 to 48. Keys from 49 up, and zero or negative counts, are
             // ignored, so a bad network message cannot create an entry.
-            if (key >= 49 || count <= 0) return;
+            if (key >= RouletteRules.KeyCount || count <= 0) return;
 
             BetEntry entry = null;
             foreach (BetEntry e in _bets)
@@ -368,14 +368,13 @@ namespace PeakRoulette.Table
 
             // Spurphase: die Kugel kreist gegen das Rad und wird langsamer, danach rollt sie
             // ins Zielfach aus.
-            const float totalSpin = SpinSeconds;
             Transform pocket = WheelPivot != null
                 ? WheelPivot.Find($"Pocket_{number}") : null;
 
             // The track phase takes 5.46 s of the 7 s spin. The remaining 1.54 s is the drop into
             // the pocket.
             const float TrackPhase = 5.46f;
-            const float DropPhase = totalSpin - TrackPhase;
+            const float DropPhase = SpinSeconds - TrackPhase;
             float t = 0f;
             // The first tick sounds at 55 % of the track phase, about 3 s in. Ticks then come
             // faster, from every 0.18 s down to every 0.06 s.
@@ -480,7 +479,7 @@ namespace PeakRoulette.Table
                 MessageText.text = bankWins ? Loc.T("screen.cursed") : WinnersLine(number);
             yield return new WaitForSeconds(4.5f);
 
-            // Bets are cleared after the 7 s result display: 0.4 + 2.5 + 4.5 s after the
+            // Bets are cleared after the 7 s result display (2.5 + 4.5 s), 7.4 s after the
             // drop.
             ClearBets();
             _lightMode = 0;
@@ -629,17 +628,17 @@ namespace PeakRoulette.Table
             // Marquee-Helligkeit je Modus
             if (MarqueeLight != null)
             {
-                float mm;
+                float brightness;
                 switch (_lightMode)
                 {
-                    case 1: mm = 1.6f + 0.8f * Mathf.Abs(Mathf.Sin(_lightClock * 12f)); break;
-                    case 2: mm = 0.6f + 0.5f * Mathf.PerlinNoise(_lightClock * 9f, 0.3f); break;
-                    case 3: mm = 0.2f; break;
-                    default: mm = 1f + 0.08f * Mathf.Sin(_lightClock * 3f); break;
+                    case 1: brightness = 1.6f + 0.8f * Mathf.Abs(Mathf.Sin(_lightClock * 12f)); break;
+                    case 2: brightness = 0.6f + 0.5f * Mathf.PerlinNoise(_lightClock * 9f, 0.3f); break;
+                    case 3: brightness = 0.2f; break;
+                    default: brightness = 1f + 0.08f * Mathf.Sin(_lightClock * 3f); break;
                 }
                 // Light mode 1 is a win, 2 the curse, 3 dark. Every value scales the intensity
                 // read in Initialize, so the prefab's own setting stays the base.
-                MarqueeLight.intensity = _marqueeLightBase * mm;
+                MarqueeLight.intensity = _marqueeLightBase * brightness;
                 MarqueeLight.color = _lightMode == 1
                     ? Color.Lerp(_marqueeLightColor, Color.white, 0.5f + 0.5f * Mathf.Sin(_lightClock * 12f))
                     : _lightMode == 2
