@@ -1,7 +1,7 @@
 using System;
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace PeakRoulette.Table
 {
@@ -46,9 +46,9 @@ namespace PeakRoulette.Table
             // Prefab bringt seine Unity-Materialien mit; sie werden durch
             // eigene Instanzen ersetzt.
             Material bodyMat = null, trimMat = null, lampMat = null, marqueeMat = null;
-            var hoverRenderers = new System.Collections.Generic.List<Renderer>();
-            var chipRing = new System.Collections.Generic.List<Renderer>();
-            var lamps = new System.Collections.Generic.List<Renderer>();
+            var hoverRenderers = new List<Renderer>();
+            var wheelRenderers = new List<Renderer>();
+            var lamps = new List<Renderer>();
             // Each prefab material is matched by name. Body, trim and marquee get one shared
             // styled copy per table, created on first sight and reused by every later renderer.
             foreach (var renderer in root.GetComponentsInChildren<Renderer>(true))
@@ -92,7 +92,7 @@ namespace PeakRoulette.Table
                 // These wheel parts glow when the wheel is hovered. They are collected by name,
                 // whatever their material.
                 if (renderer.name == "Bowl" || renderer.name == "BowlSlope" || renderer.name == "WheelHead")
-                    chipRing.Add(renderer);
+                    wheelRenderers.Add(renderer);
             }
 
             Material chipMat = null;
@@ -141,7 +141,7 @@ namespace PeakRoulette.Table
 
             // Keys 0 through 48 cover every bet position. Keys whose anchor is missing are
             // skipped, so no spot is built for them.
-            for (byte key = 0; key <= 48; key++)
+            for (byte key = 0; key < RouletteRules.KeyCount; key++)
             {
                 var anchor = root.transform.Find(RouletteRules.AnchorName(key));
                 if (anchor != null) table.Anchors[key] = anchor;
@@ -169,7 +169,7 @@ namespace PeakRoulette.Table
             wheel.AddComponent<BoxCollider>().size = new Vector3(0.92f, 0.36f, 0.92f);
             var interact = wheel.AddComponent<WheelInteract>();
             interact.Table = table;
-            interact.HoverRenderers = chipRing.ToArray();
+            interact.HoverRenderers = wheelRenderers.ToArray();
 
             // One clickable spot is built per anchor found above. This must run after the anchors
             // are filled.
@@ -236,8 +236,8 @@ namespace PeakRoulette.Table
         private static Vector2 SpotSize(byte key) =>
             key == 0 ? new Vector2(90f, 300f) * PxToM
             : key <= 36 ? new Vector2(80f, 100f) * PxToM
-            : key >= 46 ? new Vector2(90f, 100f) * PxToM
-            : key >= 43 ? new Vector2(320f, 70f) * PxToM
+            : key >= RouletteRules.Column1 ? new Vector2(90f, 100f) * PxToM
+            : key >= RouletteRules.Dozen1 ? new Vector2(320f, 70f) * PxToM
             : new Vector2(160f, 70f) * PxToM;
 
         private static void BuildSpot(GameObject root, RouletteTable table, byte key, Transform anchor)

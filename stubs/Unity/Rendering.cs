@@ -7,12 +7,6 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
 }
 
-namespace UnityEngine.UI
-{
-    /// <summary>Only here so that the namespace exists.</summary>
-    public enum CanvasUpdate { Layout }
-}
-
 namespace UnityEngine
 {
     public class Shader : Object
