@@ -2,7 +2,6 @@ using System;
 using BepInEx;
 using BepInEx.Configuration;
 using BepInEx.Logging;
-using Photon.Pun;
 using PeakRoulette.Localization;
 using PeakRoulette.Net;
 using PeakRoulette.Placement;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using PeakRoulette.Localization;
+using Peak.Afflictions;
 using PeakRoulette.Net;
 using UnityEngine;
 
@@ -229,10 +229,10 @@ namespace PeakRoulette.Table
                 "volle Heilung");
                 // Infinite stamina lasts 90 s plus 30 s per chip, capped at 240 s, e.g. 3 chips
                 // give 180 s.
-                Apply(() => character.refs.afflictions.AddAffliction(new Peak.Afflictions.Affliction_InfiniteStamina(
+                Apply(() => character.refs.afflictions.AddAffliction(new Affliction_InfiniteStamina(
                         Mathf.Min(240f, 90f + 30f * chips)), false),
                     "unendliche Ausdauer");
-                Apply(() => character.refs.afflictions.AddAffliction(new Peak.Afflictions.Affliction_LowGravity(1, 45f), false),
+                Apply(() => character.refs.afflictions.AddAffliction(new Affliction_LowGravity(1, 45f), false),
                     "leichte Schwerkraft");
                 return RoundOutcome.Jackpot;
             }
@@ -241,7 +241,7 @@ namespace PeakRoulette.Table
             {
                 Apply(() =>
                 {
-                    var healAll = new Peak.Afflictions.Affliction_HealAll { maxHealing = heal * 0.5f };
+                    var healAll = new Affliction_HealAll { maxHealing = heal * 0.5f };
                     healAll.totalTime = 0.1f;
                     character.refs.afflictions.AddAffliction(healAll, false);
                 },
@@ -250,7 +250,7 @@ namespace PeakRoulette.Table
             }
 
             Apply(() => character.refs.afflictions.AddAffliction(
-                    new Peak.Afflictions.Affliction_AddBonusStamina(Mathf.Min(0.5f, 0.2f + 0.05f * chips), 0.1f), false),
+                    new Affliction_AddBonusStamina(Mathf.Min(0.5f, 0.2f + 0.05f * chips), 0.1f), false),
                 "Bonus-Ausdauer");
             return RoundOutcome.Win;
         }
@@ -259,7 +259,7 @@ namespace PeakRoulette.Table
         /// Each effect runs on its own, so one that throws is logged and the ones after it still
         /// apply.
         /// </summary>
-        static void Apply(System.Action action, string what)
+        static void Apply(Action action, string what)
         {
             try
             {

@@ -179,8 +179,7 @@ namespace PeakRoulette.Table
         // Lokaler Einsatz: zahlt den Chip, sendet ihn, setzt ihn lokal sofort
         public void LocalBet(byte key)
         {
-            string reason;
-            if (!CanLocalBet(out reason)) return;
+            if (!CanLocalBet(out _)) return;
             // Payment happens before the send, so a failed payment never broadcasts a chip. At the
             // airport table, chips cost nothing.
             if (!IsAirport && !RewardService.PayChip())
